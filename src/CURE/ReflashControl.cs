@@ -144,10 +144,9 @@ namespace CURE
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnLoaded(object o, RoutedEventArgs s)
 		{
-			// Registration follows the loaded notice, so the control passes that notice on only if
-			// the view model keeps or raises it after the listener is added.
-			viewModel.NotifyControlLoaded();
+			// The listener is added before the loaded notice, so the notice reaches the host.
 			viewModel.AddStatusListener(OnReflashStatusChanged);
+			viewModel.NotifyControlLoaded();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -385,8 +385,8 @@ namespace Engine
 						break;
 					}
 				}
-				// The sorted map keeps entries from earlier detections; addresses seen again are
-				// overwritten, not cleared.
+				// The sorted map holds only this detection's ECUs.
+				ecus.Clear();
 				foreach (CureCore.ECUInfo value in dictionary.Values)
 				{
 					ECUInfo ecu = new ECUInfo(value);
@@ -472,13 +472,14 @@ namespace Engine
 				string instructions = GetSelectedCalFile();
 				reflashList.Clear();
 				DownloadMonitor iP = new DownloadMonitor(t.Address, instructions, downloadLibrary, language, reflashMode);
+				iP.AddStatusChanged(OnReflashStatus);
 				reflashList.Add(iP);
 				OnPropertyChanged(ViewProperty.ReflashList.ToString());
 				OnReflashStatus(new ReflashStatusInfo(t, ReflashStatusInfo.ReflashStatus.ReflashStart));
 				// Blocks while holding the instance lock, so the property setters and device
 				// changes wait until flashing ends.
-				iP.Reflash(GetCurrentDevice().DllName, GetCurrentDevice().DeviceId, instructions);
-				// Marked succeeded right after Reflash returns; the final status comes from the
+				iP.RunDownload(GetCurrentDevice().DllName, GetCurrentDevice().DeviceId, instructions);
+				// Marked succeeded right after RunDownload returns; the final status comes from the
 				// monitor.
 				iP.MarkSucceeded();
 				OnReflashStatus(new ReflashStatusInfo(t, iP.GetReflashStatus()));

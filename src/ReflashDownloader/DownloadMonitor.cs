@@ -4,6 +4,7 @@ using System.Threading;
 using CureCore;
 using CURE;
 using System.Timers;
+using miHDuYQEYOTyx6F7Xx;
 
 namespace ReflashDownloader
 {
@@ -72,7 +73,7 @@ namespace ReflashDownloader
 		{
 			get
 			{
-				return string.Format(StringLookup.Get(18), ecuAddress);
+				return string.Format(StringLookup.GetString(18), ecuAddress);
 			}
 		}
 
@@ -364,20 +365,20 @@ namespace ReflashDownloader
 		private string FormatTimeSpan(TimeSpan span)
 		{
 			string text = string.Empty;
-			string text2 = span.ToString(StringLookup.Get(38));
-			string text3 = span.ToString(StringLookup.Get(46));
-			string text4 = span.ToString(StringLookup.Get(54));
-			if (text2 != StringLookup.Get(62))
+			string text2 = span.ToString(StringLookup.GetString(38));
+			string text3 = span.ToString(StringLookup.GetString(46));
+			string text4 = span.ToString(StringLookup.GetString(54));
+			if (text2 != StringLookup.GetString(62))
 			{
-				text = text + text2 + StringLookup.Get(70) + language.GetString(Language.StringId.MinuteString) + StringLookup.Get(70);
+				text = text + text2 + StringLookup.GetString(70) + language.GetString(Language.StringId.MinuteString) + StringLookup.GetString(70);
 			}
-			if (text3 != StringLookup.Get(62))
+			if (text3 != StringLookup.GetString(62))
 			{
-				text = text + text3 + StringLookup.Get(70) + language.GetString(Language.StringId.SecondString) + StringLookup.Get(70);
+				text = text + text3 + StringLookup.GetString(70) + language.GetString(Language.StringId.SecondString) + StringLookup.GetString(70);
 			}
-			if (text4 != StringLookup.Get(62))
+			if (text4 != StringLookup.GetString(62))
 			{
-				text = text + text4 + StringLookup.Get(70) + language.GetString(Language.StringId.MilliSecond);
+				text = text + text4 + StringLookup.GetString(70) + language.GetString(Language.StringId.MilliSecond);
 			}
 			return text;
 		}
@@ -523,7 +524,7 @@ namespace ReflashDownloader
 				{
 					enumerator.MoveNext();
 					// Checks only the first parameter of the status message.
-					if ((((MessageParam)enumerator.Current).stringValue).Contains(StringLookup.Get(76)))
+					if ((((MessageParam)enumerator.Current).stringValue).Contains(StringLookup.GetString(76)))
 					{
 						SetReflashStatus(ReflashStatusInfo.ReflashStatus.IncompatibleBootLoaderVersion);
 						// If the state is already PreProgress, the DownloadStatus setter would not
@@ -543,7 +544,7 @@ namespace ReflashDownloader
 				{
 					enumerator.MoveNext();
 					MessageParam param = (MessageParam)enumerator.Current;
-					if ((param.stringValue).Contains(StringLookup.Get(144)))
+					if ((param.stringValue).Contains(StringLookup.GetString(144)))
 					{
 						SetReflashStatus(ReflashStatusInfo.ReflashStatus.LoadingCalFile);
 						if (DownloadStatus == DownloadState.PreProgress)
@@ -555,7 +556,7 @@ namespace ReflashDownloader
 							DownloadStatus = DownloadState.PreProgress;
 						}
 					}
-					else if (string.Compare(param.stringValue.ToString(), StringLookup.Get(200)) == 0)
+					else if (string.Compare(param.stringValue.ToString(), StringLookup.GetString(200)) == 0)
 					{
 						SetReflashStatus(ReflashStatusInfo.ReflashStatus.RunLocation);
 						if (DownloadStatus == DownloadState.PreProgress)
