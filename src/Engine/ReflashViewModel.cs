@@ -423,8 +423,7 @@ namespace Engine
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void StartReflash()
 		{
-			// Runs on a thread-pool thread; exceptions there are not observed and leave
-			// IsReflashing set.
+			// Runs on a thread-pool thread; RunReflash reports its own failures.
 			new ReflashWorker(RunReflash).BeginInvoke(null, null);
 		}
 
@@ -456,7 +455,10 @@ namespace Engine
 			lock (this)
 			{
 				SetCurrentDevice(device);
-				reflashList.Clear();
+				lock (reflashList)
+				{
+					reflashList.Clear();
+				}
 				OnPropertyChanged(ViewProperty.ReflashList.ToString());
 			}
 		}
@@ -467,43 +469,61 @@ namespace Engine
 			lock (this)
 			{
 				IsReflashing = true;
-				// Throws KeyNotFoundException if the target address was not detected.
-				ECUInfo t = ecus[targetAddress];
-				string instructions = GetSelectedCalFile();
-				reflashList.Clear();
-				DownloadMonitor iP = new DownloadMonitor(t.Address, instructions, downloadLibrary, language, reflashMode);
-				iP.AddStatusChanged(OnReflashStatus);
-				reflashList.Add(iP);
-				OnPropertyChanged(ViewProperty.ReflashList.ToString());
-				OnReflashStatus(new ReflashStatusInfo(t, ReflashStatusInfo.ReflashStatus.ReflashStart));
-				// Blocks while holding the instance lock, so the property setters and device
-				// changes wait until flashing ends.
-				iP.RunDownload(GetCurrentDevice().DllName, GetCurrentDevice().DeviceId, instructions);
-				// Marked succeeded right after RunDownload returns; the final status comes from the
-				// monitor.
-				iP.MarkSucceeded();
-				OnReflashStatus(new ReflashStatusInfo(t, iP.GetReflashStatus()));
-				IsReflashing = false;
+				try
+				{
+					// Throws KeyNotFoundException if the target address was not detected.
+					ECUInfo t = ecus[targetAddress];
+					string instructions = GetSelectedCalFile();
+					lock (reflashList)
+					{
+						reflashList.Clear();
+					}
+					DownloadMonitor iP = new DownloadMonitor(t.Address, instructions, downloadLibrary, language, reflashMode);
+					iP.AddStatusChanged(OnReflashStatus);
+					lock (reflashList)
+					{
+						reflashList.Add(iP);
+					}
+					OnPropertyChanged(ViewProperty.ReflashList.ToString());
+					OnReflashStatus(new ReflashStatusInfo(t, ReflashStatusInfo.ReflashStatus.ReflashStart));
+					// Blocks while holding the instance lock, so the property setters and device
+					// changes wait until flashing ends.
+					iP.RunDownload(GetCurrentDevice().DllName, GetCurrentDevice().DeviceId, instructions);
+					// Marked succeeded right after RunDownload returns; the final status comes from
+					// the monitor.
+					iP.MarkSucceeded();
+					OnReflashStatus(new ReflashStatusInfo(t, iP.GetReflashStatus()));
+				}
+				catch (Exception)
+				{
+					// An undetected address or no selected device ends the reflash as failed.
+					OnReflashStatus(new ReflashStatusInfo(null, ReflashStatusInfo.ReflashStatus.UnknownError));
+				}
+				finally
+				{
+					IsReflashing = false;
+				}
 			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnPropertyChanged(string propertyName)
 		{
-			// Reads the field twice, so a handler removed between the check and call can give a
-			// null call.
-			if (propertyChanged != null)
+			// Reads the field once, so a handler removed after the check is still called safely.
+			PropertyChangedEventHandler handler = propertyChanged;
+			if (handler != null)
 			{
-				propertyChanged(this, new PropertyChangedEventArgs(propertyName));
+				handler(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnReflashStatus(ReflashStatusInfo info)
 		{
-			if (statusHandler != null)
+			ReflashStatusHandler handler = statusHandler;
+			if (handler != null)
 			{
-				statusHandler(info);
+				handler(info);
 			}
 		}
 	}

@@ -438,8 +438,8 @@ namespace ReflashDownloader
 				}
 				else
 				{
-					DownloadStatus = DownloadState.Fail;
 					SetReflashStatus(ReflashStatusInfo.ReflashStatus.FailToReadCalFile);
+					DownloadStatus = DownloadState.Fail;
 				}
 			}
 			catch (CureException ex)
@@ -509,9 +509,10 @@ namespace ReflashDownloader
 
 		private void RaisePropertyChanged(string propertyName)
 		{
-			if (propertyChanged != null)
+			PropertyChangedEventHandler handler = propertyChanged;
+			if (handler != null)
 			{
-				propertyChanged(this, new PropertyChangedEventArgs(propertyName));
+				handler(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Threading;
 using CureCore;
 using ReflashDownloader;
 using Xunit;
@@ -37,6 +39,20 @@ namespace Security.Tests
 			Detect();
 			File.WriteAllText(busFile, "0x00,X15,ECM-A,4358812,7981,01.02,Engine");
 			Assert.Equal(Status.ReflashFailNoResponse, Reflash(61));
+		}
+
+		[Fact]
+		public void UndetectedAddressFailsAndEndsTheReflash()
+		{
+			Detect();
+			viewModel.SetReflashTarget(calFile, 99);
+			viewModel.StartReflash();
+			for (int wait = 0; wait < 40 && !Statuses().Contains(Status.UnknownError); wait++)
+			{
+				Thread.Sleep(50);
+			}
+			Assert.Contains(Status.UnknownError, Statuses());
+			Assert.False(viewModel.IsReflashing);
 		}
 	}
 }
