@@ -47,7 +47,7 @@ namespace Security.Tests
 			Detect();
 			viewModel.SetReflashTarget(calFile, 99);
 			viewModel.StartReflash();
-			for (int wait = 0; wait < 40 && !Statuses().Contains(Status.UnknownError); wait++)
+			for (int wait = 0; wait < 40 && (viewModel.IsReflashing || !Statuses().Contains(Status.UnknownError)); wait++)
 			{
 				Thread.Sleep(50);
 			}
