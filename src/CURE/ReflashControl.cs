@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using CertificateLicensing;
 using CureCore;
 using Engine;
-using miHDuYQEYOTyx6F7Xx;
 
 namespace CURE
 {

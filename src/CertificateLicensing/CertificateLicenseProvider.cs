@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using RuntimeLicensing;
-using miHDuYQEYOTyx6F7Xx;
+using CURE;
 
 namespace CertificateLicensing
 {

@@ -4,7 +4,6 @@ using System.Threading;
 using CureCore;
 using CURE;
 using System.Timers;
-using miHDuYQEYOTyx6F7Xx;
 
 namespace ReflashDownloader
 {

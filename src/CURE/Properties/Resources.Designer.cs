@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Resources;
 using System.Runtime.CompilerServices;
-using miHDuYQEYOTyx6F7Xx;
 
 namespace CURE.Properties
 {

@@ -1,7 +1,7 @@
-namespace miHDuYQEYOTyx6F7Xx
+namespace CURE
 {
 	/// <summary>
-	/// The obfuscator's string table. Its strings are hidden from a reader and stay hidden: this
+	/// The control's string table. Its strings are hidden from a reader and stay hidden: this
 	/// class holds no text, decodes nothing and returns null for every offset.
 	/// </summary>
 	internal static class StringLookup
