@@ -131,17 +131,17 @@ namespace CURE
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnReflashStatusChanged(ReflashStatusInfo o)
+		private void OnReflashStatusChanged(ReflashStatusInfo info)
 		{
 			// With no subscriber, the status is dropped rather than queued.
 			if (ReflashStatusChanged != null)
 			{
-				ReflashStatusChanged(o);
+				ReflashStatusChanged(info);
 			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnLoaded(object o, RoutedEventArgs s)
+		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
 			// The listener is added before the loaded notice, so the notice reaches the host.
 			viewModel.AddStatusListener(OnReflashStatusChanged);
@@ -149,7 +149,7 @@ namespace CURE
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnUnloaded(object o, RoutedEventArgs s)
+		private void OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			// The unloaded notice goes before the listener is removed, so it can still reach the
 			// host; the order is the reverse of OnLoaded.
@@ -158,9 +158,9 @@ namespace CURE
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void SelectDevice(DeviceInfo o)
+		private void SelectDevice(DeviceInfo device)
 		{
-			viewModel.SelectDevice(o);
+			viewModel.SelectDevice(device);
 		}
 	}
 }

@@ -75,7 +75,7 @@ namespace Engine
 
 		private uint targetAddress;
 
-		private uint reflashMode;
+		private uint toolAddress;
 
 		private DownloadLibrary downloadLibrary;
 
@@ -150,8 +150,8 @@ namespace Engine
 			isReflashing = false;
 			isIdentifying = false;
 			selectedCalFile = "";
-			// 255 is the default mode, matching the SetReflashTarget default.
-			reflashMode = byte.MaxValue;
+			// 255 is the default tool address, matching the SetReflashTarget default.
+			toolAddress = byte.MaxValue;
 			ecus = new SortedList<uint, ECUInfo>();
 			reflashList = new List<DownloadMonitor>();
 			// Starts with language id 9 until SetLanguage is called.
@@ -274,21 +274,21 @@ namespace Engine
 			// Big-endian split: toolId 0x1234 gives bytes 0x12, 0x34.
 			toolBuffers.toolId[0] = (byte)((toolId & 0xFF00) >> 8);
 			toolBuffers.toolId[1] = (byte)(toolId & 0xFF);
-			int num;
-			int num2;
+			int seedIndex;
+			int hardwareIdIndex;
 			// Shorter input leaves the remaining old bytes in place; longer input is truncated.
 			if (seed != null)
 			{
-				for (num = 0; num < seed.Length && num < toolBuffers.seedBytes.Length; num++)
+				for (seedIndex = 0; seedIndex < seed.Length && seedIndex < toolBuffers.seedBytes.Length; seedIndex++)
 				{
-					toolBuffers.seedBytes[num] = seed[num];
+					toolBuffers.seedBytes[seedIndex] = seed[seedIndex];
 				}
 			}
 			if (hardwareId != null)
 			{
-				for (num2 = 0; num2 < hardwareId.Length && num2 < toolBuffers.hardwareIdBytes.Length; num2++)
+				for (hardwareIdIndex = 0; hardwareIdIndex < hardwareId.Length && hardwareIdIndex < toolBuffers.hardwareIdBytes.Length; hardwareIdIndex++)
 				{
-					toolBuffers.hardwareIdBytes[num2] = hardwareId[num2];
+					toolBuffers.hardwareIdBytes[hardwareIdIndex] = hardwareId[hardwareIdIndex];
 				}
 			}
 			toolBuffers.flags = flags;
@@ -299,11 +299,11 @@ namespace Engine
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void SetReflashTarget(string calFile, uint address, uint mode = byte.MaxValue)
+		public void SetReflashTarget(string calFile, uint address, uint toolAddress = byte.MaxValue)
 		{
 			SetSelectedCalFile(calFile);
 			targetAddress = address;
-			reflashMode = mode;
+			this.toolAddress = toolAddress;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -472,27 +472,27 @@ namespace Engine
 				try
 				{
 					// Throws KeyNotFoundException if the target address was not detected.
-					ECUInfo t = ecus[targetAddress];
-					string instructions = GetSelectedCalFile();
+					ECUInfo ecu = ecus[targetAddress];
+					string calFile = GetSelectedCalFile();
 					lock (reflashList)
 					{
 						reflashList.Clear();
 					}
-					DownloadMonitor iP = new DownloadMonitor(t.Address, instructions, downloadLibrary, language, reflashMode);
-					iP.AddStatusChanged(OnReflashStatus);
+					DownloadMonitor monitor = new DownloadMonitor(ecu.Address, calFile, downloadLibrary, language, toolAddress);
+					monitor.AddStatusChanged(OnReflashStatus);
 					lock (reflashList)
 					{
-						reflashList.Add(iP);
+						reflashList.Add(monitor);
 					}
 					OnPropertyChanged(ViewProperty.ReflashList.ToString());
-					OnReflashStatus(new ReflashStatusInfo(t, ReflashStatusInfo.ReflashStatus.ReflashStart));
+					OnReflashStatus(new ReflashStatusInfo(ecu, ReflashStatusInfo.ReflashStatus.ReflashStart));
 					// Blocks while holding the instance lock, so the property setters and device
 					// changes wait until flashing ends.
-					iP.RunDownload(GetCurrentDevice().DllName, GetCurrentDevice().DeviceId, instructions);
+					monitor.RunDownload(GetCurrentDevice().DllName, GetCurrentDevice().DeviceId, calFile);
 					// Marked succeeded right after RunDownload returns; the final status comes from
 					// the monitor.
-					iP.MarkSucceeded();
-					OnReflashStatus(new ReflashStatusInfo(t, iP.GetReflashStatus()));
+					monitor.MarkSucceeded();
+					OnReflashStatus(new ReflashStatusInfo(ecu, monitor.GetReflashStatus()));
 				}
 				catch (Exception)
 				{

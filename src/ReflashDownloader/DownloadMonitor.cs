@@ -59,7 +59,7 @@ namespace ReflashDownloader
 		private DownloadLibrary downloadLibrary;
 		private DateTime startTime;
 		private uint ecuAddress;
-		private uint targetAddress;
+		private uint toolAddress;
 		private string sourceCal;
 		private string estimatedTime;
 		private string elapsedTime;
@@ -364,20 +364,20 @@ namespace ReflashDownloader
 		private string FormatTimeSpan(TimeSpan span)
 		{
 			string text = string.Empty;
-			string text2 = span.ToString(StringLookup.GetString(38));
-			string text3 = span.ToString(StringLookup.GetString(46));
-			string text4 = span.ToString(StringLookup.GetString(54));
-			if (text2 != StringLookup.GetString(62))
+			string minutes = span.ToString(StringLookup.GetString(38));
+			string seconds = span.ToString(StringLookup.GetString(46));
+			string milliseconds = span.ToString(StringLookup.GetString(54));
+			if (minutes != StringLookup.GetString(62))
 			{
-				text = text + text2 + StringLookup.GetString(70) + language.GetString(Language.StringId.MinuteString) + StringLookup.GetString(70);
+				text = text + minutes + StringLookup.GetString(70) + language.GetString(Language.StringId.MinuteString) + StringLookup.GetString(70);
 			}
-			if (text3 != StringLookup.GetString(62))
+			if (seconds != StringLookup.GetString(62))
 			{
-				text = text + text3 + StringLookup.GetString(70) + language.GetString(Language.StringId.SecondString) + StringLookup.GetString(70);
+				text = text + seconds + StringLookup.GetString(70) + language.GetString(Language.StringId.SecondString) + StringLookup.GetString(70);
 			}
-			if (text4 != StringLookup.GetString(62))
+			if (milliseconds != StringLookup.GetString(62))
 			{
-				text = text + text4 + StringLookup.GetString(70) + language.GetString(Language.StringId.MilliSecond);
+				text = text + milliseconds + StringLookup.GetString(70) + language.GetString(Language.StringId.MilliSecond);
 			}
 			return text;
 		}
@@ -386,13 +386,13 @@ namespace ReflashDownloader
 		/// Subscribes to library messages and starts a one-second timer immediately, while the
 		/// state is still Start.
 		/// </summary>
-		public DownloadMonitor(uint ecuAddr, string sourceCalName, DownloadLibrary library, Language lang, uint target = 255u)
+		public DownloadMonitor(uint ecuAddr, string sourceCalName, DownloadLibrary library, Language lang, uint toolAddr = 255u)
 		{
 			// Overwritten two lines later by the target parameter, which defaults to the same
 			// value.
-			targetAddress = 255u;
+			toolAddress = 255u;
 			ecuAddress = ecuAddr;
-			targetAddress = target;
+			toolAddress = toolAddr;
 			sourceCal = sourceCalName;
 			startTime = DateTime.Now;
 			downloadLibrary = library;
@@ -426,7 +426,7 @@ namespace ReflashDownloader
 				if (!string.IsNullOrEmpty(calFilePath))
 				{
 					downloadLibrary.loadFile(calFilePath);
-					downloadLibrary.executeDownload(connection, channel, ecuAddress, targetAddress);
+					downloadLibrary.executeDownload(connection, channel, ecuAddress, toolAddress);
 					// Blocks until the download-response message sets this event from the message
 					// callback. If that message never arrives and no exception is thrown, this
 					// call never returns.
@@ -575,7 +575,7 @@ namespace ReflashDownloader
 					// Skips ahead so that the fourth parameter, the progress value, becomes
 					// Current. If the message has fewer parameters, Current is left invalid, and
 					// the enclosing catch swallows the resulting exception.
-					for (int num = 0; enumerator.MoveNext() && num < 3; num++)
+					for (int skipped = 0; enumerator.MoveNext() && skipped < 3; skipped++)
 					{
 					}
 					MessageParam param = (MessageParam)enumerator.Current;
@@ -588,12 +588,12 @@ namespace ReflashDownloader
 						// Seconds-per-percent times percent left: 60 s elapsed at 20% gives 60 /
 						// 20 * 80 = 240 s remaining. Progress comes from the truncated float,
 						// while the divisor uses the raw float value.
-						long num2 = (long)(timeSpan.TotalSeconds / (double)param.floatValue * (double)(100 - Progress));
-						if (num2 > 0)
+						long remainingSeconds = (long)(timeSpan.TotalSeconds / (double)param.floatValue * (double)(100 - Progress));
+						if (remainingSeconds > 0)
 						{
 							// One second is 10,000,000 ticks, so this turns whole seconds into a
 							// TimeSpan; any fraction of a second was dropped by the cast to long.
-							TimeSpan remaining = new TimeSpan(num2 * 10000000);
+							TimeSpan remaining = new TimeSpan(remainingSeconds * 10000000);
 							EstimatedTime = string.Format(language.GetString(Language.StringId.FormatEstimatedTime), FormatTimeSpan(remaining));
 						}
 						else

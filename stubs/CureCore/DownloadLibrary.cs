@@ -108,7 +108,7 @@ namespace CureCore
 		/// Sends the loaded file to the ECU at ecuAddress in blocks, raising each message on the
 		/// calling thread; each block takes as long as its bytes take on the link.
 		/// </summary>
-		public void executeDownload(string connection, int channel, uint ecuAddress, uint targetAddress)
+		public void executeDownload(string connection, int channel, uint ecuAddress, uint toolAddress)
 		{
 			if (!ReadBus(connection, CureErrorType_t.CURE_ERR_INVALID_LOGICAL_LINK_STATE).Exists(ecu => ecu.address == ecuAddress))
 			{
