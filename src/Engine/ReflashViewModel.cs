@@ -169,7 +169,7 @@ namespace Engine
 		[SpecialName]
 		private void SetCurrentDevice(DeviceInfo device)
 		{
-			if ((object)currentDevice != device)
+			if (currentDevice != device)
 			{
 				currentDevice = device;
 				OnPropertyChanged(ViewProperty.CurrentDla.ToString());
@@ -226,10 +226,9 @@ namespace Engine
 			get
 			{
 				// Returns a copy so callers can enumerate while the worker changes the list.
-				DownloadMonitor[] array = null;
 				lock (reflashList)
 				{
-					array = new DownloadMonitor[reflashList.Count];
+					DownloadMonitor[] array = new DownloadMonitor[reflashList.Count];
 					reflashList.CopyTo(array, 0);
 					return array;
 				}
@@ -260,8 +259,7 @@ namespace Engine
 			language = Language.CreateInstance(languageId);
 			// Raises a change for every localized string property, whose names equal the enum
 			// member names.
-			Array values = Enum.GetValues(typeof(ReflashStringId));
-			foreach (ReflashStringId item in values)
+			foreach (ReflashStringId item in Enum.GetValues(typeof(ReflashStringId)))
 			{
 				OnPropertyChanged(item.ToString());
 			}
@@ -330,7 +328,7 @@ namespace Engine
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public List<ECUInfo> DetectEcus(CURE.DownloadAlgo algorithm, string productId)
+		public List<ECUInfo> DetectEcus(DownloadAlgo algorithm, string productId)
 		{
 			List<ECUInfo> list = new List<ECUInfo>();
 			// Each detection discards the previous library; a failing Dispose still drops the
@@ -389,8 +387,7 @@ namespace Engine
 				ecus.Clear();
 				foreach (CureCore.ECUInfo value in dictionary.Values)
 				{
-					ECUInfo ecu = new ECUInfo(value);
-					list.Add(ecu);
+					list.Add(new ECUInfo(value));
 					ecus[value.address] = new ECUInfo(value);
 				}
 				// The core counted ECUs but none was returned as supported; NoEcuDetected also

@@ -31,11 +31,11 @@ namespace ReflashDownloader
 		{
 			add
 			{
-				this.propertyChanged = (PropertyChangedEventHandler)System.Delegate.Combine(this.propertyChanged, value);
+				propertyChanged += value;
 			}
 			remove
 			{
-				this.propertyChanged = (PropertyChangedEventHandler)System.Delegate.Remove(this.propertyChanged, value);
+				propertyChanged -= value;
 			}
 		}
 
@@ -44,12 +44,12 @@ namespace ReflashDownloader
 
 		public void AddStatusChanged(ReflashStatusHandler handler)
 		{
-			this.statusChanged = (ReflashStatusHandler)System.Delegate.Combine(this.statusChanged, handler);
+			statusChanged += handler;
 		}
 
 		public void RemoveStatusChanged(ReflashStatusHandler handler)
 		{
-			this.statusChanged = (ReflashStatusHandler)System.Delegate.Remove(this.statusChanged, handler);
+			statusChanged -= handler;
 		}
 
 		private string note;
@@ -388,15 +388,12 @@ namespace ReflashDownloader
 		/// </summary>
 		public DownloadMonitor(uint ecuAddr, string sourceCalName, DownloadLibrary library, Language lang, uint toolAddr = 255u)
 		{
-			// Overwritten two lines later by the target parameter, which defaults to the same
-			// value.
-			toolAddress = 255u;
 			ecuAddress = ecuAddr;
 			toolAddress = toolAddr;
 			sourceCal = sourceCalName;
 			startTime = DateTime.Now;
 			downloadLibrary = library;
-			downloadLibrary.OnMsgReceived += (OnMessageReceived);
+			downloadLibrary.OnMsgReceived += OnMessageReceived;
 			language = lang;
 			downloadState = DownloadState.Start;
 			// Elapsed fires on a thread-pool thread, so PropertyChanged is raised off the UI
@@ -524,7 +521,7 @@ namespace ReflashDownloader
 				{
 					enumerator.MoveNext();
 					// Checks only the first parameter of the status message.
-					if ((((MessageParam)enumerator.Current).stringValue).Contains(StringLookup.GetString(76)))
+					if (((MessageParam)enumerator.Current).stringValue.Contains(StringLookup.GetString(76)))
 					{
 						SetReflashStatus(ReflashStatusInfo.ReflashStatus.IncompatibleBootLoaderVersion);
 						// If the state is already PreProgress, the DownloadStatus setter would not
@@ -544,7 +541,7 @@ namespace ReflashDownloader
 				{
 					enumerator.MoveNext();
 					MessageParam param = (MessageParam)enumerator.Current;
-					if ((param.stringValue).Contains(StringLookup.GetString(144)))
+					if (param.stringValue.Contains(StringLookup.GetString(144)))
 					{
 						SetReflashStatus(ReflashStatusInfo.ReflashStatus.LoadingCalFile);
 						if (DownloadStatus == DownloadState.PreProgress)
@@ -556,7 +553,7 @@ namespace ReflashDownloader
 							DownloadStatus = DownloadState.PreProgress;
 						}
 					}
-					else if (string.Compare(param.stringValue.ToString(), StringLookup.GetString(200)) == 0)
+					else if (string.Compare(param.stringValue, StringLookup.GetString(200)) == 0)
 					{
 						SetReflashStatus(ReflashStatusInfo.ReflashStatus.RunLocation);
 						if (DownloadStatus == DownloadState.PreProgress)
@@ -588,12 +585,12 @@ namespace ReflashDownloader
 						// Seconds-per-percent times percent left: 60 s elapsed at 20% gives 60 /
 						// 20 * 80 = 240 s remaining. Progress comes from the truncated float,
 						// while the divisor uses the raw float value.
-						long remainingSeconds = (long)(timeSpan.TotalSeconds / (double)param.floatValue * (double)(100 - Progress));
+						long remainingSeconds = (long)(timeSpan.TotalSeconds / param.floatValue * (100 - Progress));
 						if (remainingSeconds > 0)
 						{
-							// One second is 10,000,000 ticks, so this turns whole seconds into a
-							// TimeSpan; any fraction of a second was dropped by the cast to long.
-							TimeSpan remaining = new TimeSpan(remainingSeconds * 10000000);
+							// Turns whole seconds into a TimeSpan; any fraction of a second was
+							// dropped by the cast to long.
+							TimeSpan remaining = new TimeSpan(remainingSeconds * TimeSpan.TicksPerSecond);
 							EstimatedTime = string.Format(language.GetString(Language.StringId.FormatEstimatedTime), FormatTimeSpan(remaining));
 						}
 						else
@@ -610,15 +607,13 @@ namespace ReflashDownloader
 				}
 				else if (MsgID_t.CURE_TRYING_TO_RESTART_SECONDARY_PROGRAM.Equals(message.getIdentifier()))
 				{
-					ReflashStatusInfo obj = new ReflashStatusInfo(null, ReflashStatusInfo.ReflashStatus.KeySwitchOff);
 					// Raised with no null check. If no handler has been added, the exception is
 					// swallowed by the catch below.
-					this.statusChanged(obj);
+					statusChanged(new ReflashStatusInfo(null, ReflashStatusInfo.ReflashStatus.KeySwitchOff));
 				}
 				else if (MsgID_t.CURE_TRYING_TO_RESTART_PRIMARY_PROGRAM.Equals(message.getIdentifier()))
 				{
-					ReflashStatusInfo obj = new ReflashStatusInfo(null, ReflashStatusInfo.ReflashStatus.KeySwitchON);
-					this.statusChanged(obj);
+					statusChanged(new ReflashStatusInfo(null, ReflashStatusInfo.ReflashStatus.KeySwitchON));
 				}
 			}
 			catch { }
