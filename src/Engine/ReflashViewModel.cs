@@ -80,7 +80,6 @@ namespace Engine
 		private DownloadLibrary downloadLibrary;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		[SpecialName]
 		public void AddStatusListener(ReflashStatusHandler handler)
 		{
 			// Lock-free add: retries until no other thread swapped the delegate in between.
@@ -96,7 +95,6 @@ namespace Engine
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		[SpecialName]
 		public void RemoveStatusListener(ReflashStatusHandler handler)
 		{
 			ReflashStatusHandler left = statusHandler;
@@ -159,14 +157,12 @@ namespace Engine
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		[SpecialName]
 		public DeviceInfo GetCurrentDevice()
 		{
 			return currentDevice;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		[SpecialName]
 		private void SetCurrentDevice(DeviceInfo device)
 		{
 			if (currentDevice != device)
@@ -236,14 +232,12 @@ namespace Engine
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		[SpecialName]
 		public string GetSelectedCalFile()
 		{
 			return selectedCalFile;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		[SpecialName]
 		private void SetSelectedCalFile(string calFile)
 		{
 			if (selectedCalFile != calFile)
