@@ -22,17 +22,17 @@ namespace Engine
 		}
 
 		/// <summary>
-		/// Fixed-size tool identity buffers: 2 bytes id, 4 bytes seed, 6 bytes hardware id.
+		/// Fixed-size tool identity buffers: 2 bytes id, 4 bytes version, 6 bytes instance.
 		/// </summary>
 		private struct ToolBuffers
 		{
 			public byte[] toolId;
 
-			public byte[] seedBytes;
+			public byte[] toolVersionBytes;
 
-			public byte[] hardwareIdBytes;
+			public byte[] toolInstanceBytes;
 
-			public byte flags;
+			public byte toolFamily;
 		}
 
 		public delegate void ReflashStatusHandler(ReflashStatusInfo info);
@@ -143,8 +143,8 @@ namespace Engine
 		{
 			toolBuffers = default(ToolBuffers);
 			toolBuffers.toolId = new byte[2];
-			toolBuffers.seedBytes = new byte[4];
-			toolBuffers.hardwareIdBytes = new byte[6];
+			toolBuffers.toolVersionBytes = new byte[4];
+			toolBuffers.toolInstanceBytes = new byte[6];
 			isReflashing = false;
 			isIdentifying = false;
 			selectedCalFile = "";
@@ -261,32 +261,32 @@ namespace Engine
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void SetToolInformation(short toolId, byte[] seed, byte[] hardwareId, byte flags, string toolName, string toolVersion)
+		public void SetToolInformation(short toolId, byte[] toolVersion, byte[] toolInstance, byte toolFamily, string licensedProducts, string licensedProductGroups)
 		{
 			// Big-endian split: toolId 0x1234 gives bytes 0x12, 0x34.
 			toolBuffers.toolId[0] = (byte)((toolId & 0xFF00) >> 8);
 			toolBuffers.toolId[1] = (byte)(toolId & 0xFF);
-			int seedIndex;
-			int hardwareIdIndex;
+			int toolVersionIndex;
+			int toolInstanceIndex;
 			// Shorter input leaves the remaining old bytes in place; longer input is truncated.
-			if (seed != null)
+			if (toolVersion != null)
 			{
-				for (seedIndex = 0; seedIndex < seed.Length && seedIndex < toolBuffers.seedBytes.Length; seedIndex++)
+				for (toolVersionIndex = 0; toolVersionIndex < toolVersion.Length && toolVersionIndex < toolBuffers.toolVersionBytes.Length; toolVersionIndex++)
 				{
-					toolBuffers.seedBytes[seedIndex] = seed[seedIndex];
+					toolBuffers.toolVersionBytes[toolVersionIndex] = toolVersion[toolVersionIndex];
 				}
 			}
-			if (hardwareId != null)
+			if (toolInstance != null)
 			{
-				for (hardwareIdIndex = 0; hardwareIdIndex < hardwareId.Length && hardwareIdIndex < toolBuffers.hardwareIdBytes.Length; hardwareIdIndex++)
+				for (toolInstanceIndex = 0; toolInstanceIndex < toolInstance.Length && toolInstanceIndex < toolBuffers.toolInstanceBytes.Length; toolInstanceIndex++)
 				{
-					toolBuffers.hardwareIdBytes[hardwareIdIndex] = hardwareId[hardwareIdIndex];
+					toolBuffers.toolInstanceBytes[toolInstanceIndex] = toolInstance[toolInstanceIndex];
 				}
 			}
-			toolBuffers.flags = flags;
+			toolBuffers.toolFamily = toolFamily;
 			// Pushes tool identity to the download factory; afterwards IsEngineering is
 			// re-queried.
-			DownloadFactory.setToolInformation(toolBuffers.toolId, toolBuffers.seedBytes, toolBuffers.hardwareIdBytes, toolBuffers.flags, toolName, toolVersion);
+			DownloadFactory.setToolInformation(toolBuffers.toolId, toolBuffers.toolVersionBytes, toolBuffers.toolInstanceBytes, toolBuffers.toolFamily, licensedProducts, licensedProductGroups);
 			OnPropertyChanged(ViewProperty.IsEngineering.ToString());
 		}
 
